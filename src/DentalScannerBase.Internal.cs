@@ -2,13 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using DentalBaseDotNet;
 
 namespace DentalScanner
 {
     public abstract partial class DentalScannerBase
     {
         private static readonly Color[] m_rawModelColors = { Color.SteelBlue, Color.IndianRed, Color.SeaGreen, Color.Goldenrod, Color.MediumPurple, Color.Chocolate };
+
+        // The draw hooks whose function pointers the viewer holds: kept alive as long as the scanner.
+        private MethodInvoker m_viewerDrawObjectsBefore;
+        private MethodInvoker m_viewerDrawHudAfter;
 
         /// <summary>
         /// Before the scanner exists: creates each settings provider of the plug-in and loads it from all
@@ -40,8 +46,8 @@ namespace DentalScanner
         }
 
         /// <summary>
-        /// Releases what the scanner holds of the viewer, on the viewer's thread when called from another
-        /// one (Dispose or the finalizer), else at once.
+        /// Releases what the scanner holds of the viewer (its draw hooks, the viewer itself), on the
+        /// viewer's thread when called from another one (Dispose or the finalizer), else at once.
         /// </summary>
         private void CallDisposingStuffInMainThreadIfApplicable()
         {
@@ -52,9 +58,41 @@ namespace DentalScanner
                 ReleaseViewer();
         }
 
-        private void ReleaseViewer()
+        /// <summary>
+        /// Hands the scanner its viewer: the draw hooks are unregistered from the viewer it held, and
+        /// registered with the new one.
+        /// </summary>
+        private unsafe void SetViewer(Viewer viewer)
         {
-            m_Viewer = null;
+            if (m_Viewer != null)
+                m_Viewer.UnregisterScannerCallbacks((IntPtr)m_pScannerDentalBaseViewerCallbacks);
+
+            m_Viewer = viewer;
+            if (viewer != null)
+            {
+                if (m_pScannerDentalBaseViewerCallbacks == null)
+                {
+                    m_viewerDrawObjectsBefore = new MethodInvoker(OnViewerDrawObjectsBefore);
+                    m_viewerDrawHudAfter = new MethodInvoker(OnViewerDrawHudAfter);
+                    m_pScannerDentalBaseViewerCallbacks = (ScannerDentalBaseViewerCallbacks*)Marshal.AllocHGlobal(sizeof(ScannerDentalBaseViewerCallbacks));
+                    m_pScannerDentalBaseViewerCallbacks->DrawObjectsBefore = Marshal.GetFunctionPointerForDelegate(m_viewerDrawObjectsBefore);
+                    m_pScannerDentalBaseViewerCallbacks->DrawHudAfter = Marshal.GetFunctionPointerForDelegate(m_viewerDrawHudAfter);
+                }
+                viewer.RegisterScannerCallbacks((IntPtr)m_pScannerDentalBaseViewerCallbacks);
+            }
+        }
+
+        /// <summary>
+        /// Unregisters the draw hooks from the viewer, drops it and frees the hooks' pointer.
+        /// </summary>
+        private unsafe void ReleaseViewer()
+        {
+            SetViewer(null);
+            if (m_pScannerDentalBaseViewerCallbacks != null)
+            {
+                Marshal.FreeHGlobal((IntPtr)m_pScannerDentalBaseViewerCallbacks);
+                m_pScannerDentalBaseViewerCallbacks = null;
+            }
         }
 
         /// <summary>

@@ -1420,7 +1420,7 @@ namespace DentalScanner
             {
                 ValueType oldRectangle = m_scanWizardPositionInViewer;
                 m_scanWizardPositionInViewer = value;
-                OnscanWizardPositionInViewerChanged(oldRectangle, value);
+                OnscanWizardPositionInViewerChanged(value, oldRectangle);
             }
         }
         #endregion ScanWizardPositionInViewer property
@@ -1668,6 +1668,10 @@ namespace DentalScanner
             get
             {
                 return m_Viewer;
+            }
+            set
+            {
+                SetViewer(value);
             }
         }
 

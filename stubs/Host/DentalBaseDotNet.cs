@@ -1,16 +1,19 @@
 // Stand-in for the host's 3D viewer library (namespace DentalBaseDotNet). The viewer is a renderer and
 // is not rebuilt: this one is a plain Windows Forms control that keeps the view that it is given and
-// the mouse state; it draws nothing.
+// the mouse state; its draw pass draws nothing, but calls the scanners' draw hooks.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 namespace DentalBaseDotNet
 {
     public class Viewer : Control
     {
+        private readonly List<IntPtr> m_scannerCallbacks = new List<IntPtr>();
+
         private bool m_isLeftMouseDown;
 
         public static void LogPrintf(String message)
@@ -102,10 +105,37 @@ namespace DentalBaseDotNet
         }
 
         /// <summary>
-        /// The draw pass; the objects and the HUD are not rendered by this stand-in.
+        /// Registers a scanner's draw hooks: a pointer to two function pointers, void(void) each, called
+        /// in each draw pass before the objects and after the HUD.
+        /// </summary>
+        public void RegisterScannerCallbacks(IntPtr callbacks)
+        {
+            if (!m_scannerCallbacks.Contains(callbacks))
+                m_scannerCallbacks.Add(callbacks);
+        }
+
+        public void UnregisterScannerCallbacks(IntPtr callbacks)
+        {
+            m_scannerCallbacks.Remove(callbacks);
+        }
+
+        /// <summary>
+        /// The draw pass. The objects and the HUD are not rendered by this stand-in; the scanners' hooks
+        /// are called around them.
         /// </summary>
         public void EnforceDrawNow()
         {
+            foreach (IntPtr callbacks in m_scannerCallbacks.ToArray())
+                CallScannerCallback(callbacks, 0);
+            foreach (IntPtr callbacks in m_scannerCallbacks.ToArray())
+                CallScannerCallback(callbacks, IntPtr.Size);
+        }
+
+        private static void CallScannerCallback(IntPtr callbacks, int offset)
+        {
+            IntPtr function = Marshal.ReadIntPtr(callbacks, offset);
+            if (function != IntPtr.Zero)
+                Marshal.GetDelegateForFunctionPointer(function, typeof(Action)).DynamicInvoke();
         }
 
         protected override void OnMouseDown(MouseEventArgs e)
