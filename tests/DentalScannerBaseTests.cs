@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using DentalScanner;
 using Xunit;
 
 namespace DentalScanner.Tests
