@@ -211,9 +211,7 @@ namespace DentalScanner
         {
             get
             {
-                // Always false.
-                bool returnValue = false; //always false because no PPU version available (copied with it internal development)
-                return returnValue;
+                return false; //always false because no PPU version available (copied with it internal development)
             }
         }
 
@@ -346,8 +344,7 @@ namespace DentalScanner
 
                 var oldMode = m_cameraMode;
                 m_cameraMode = value;
-                var empty = Rect.Empty;
-                OnCameraModeSet(value, oldMode, empty);
+                OnCameraModeSet(value, oldMode, Rect.Empty);
                 GC.KeepAlive(this);
             }
         }
@@ -1680,7 +1677,7 @@ namespace DentalScanner
         /// initialized, no mouse view or button is active, and no polygon selection has clicks in
         /// progress. A missing viewer gives false.
         /// </summary>
-        public unsafe bool ViewerForScannerRendering_AllowsCameraImageUpdateByTimerNow
+        public bool ViewerForScannerRendering_AllowsCameraImageUpdateByTimerNow
         {
             get
             {
@@ -1742,7 +1739,7 @@ namespace DentalScanner
             {
                 if (m_DebugScanManager == true)
                 {
-                    String option = ((solverenScanManager.Model.ArticulationOption)m_CurrentArticulationOption).ToString();
+                    String option = m_CurrentArticulationOption.ToString();
                     Viewer.LogPrintf("DentalScannerBase: CurrentArticulationOption = " + option);
                 }
 
@@ -1754,7 +1751,7 @@ namespace DentalScanner
             {
                 if (m_DebugScanManager == true) 
                 {
-                    String option = ((solverenScanManager.Model.ArticulationOption)value).ToString();
+                    String option = value.ToString();
                     Viewer.LogPrintf("DentalScannerBase: CurrentArticulationOption set to " + option);
                 }
 
@@ -1957,7 +1954,6 @@ namespace DentalScanner
                 {
                     return null;
                 }
-                Exception loadException = null;
                 try
                 {
                     // A load failure is reported without being thrown and null is returned, so the
@@ -1966,8 +1962,7 @@ namespace DentalScanner
                 }
                 catch (Exception e)
                 {
-                    loadException = e;
-                    ErrorReporting.HandleException(new Exception("DentalScannerBase: Could not load existing assembly: " + file, loadException), false);
+                    ErrorReporting.HandleException(new Exception("DentalScannerBase: Could not load existing assembly: " + file, e), false);
                 }
             }
             return assembly;
