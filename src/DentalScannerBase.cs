@@ -1068,11 +1068,11 @@ namespace DentalScanner
                     n = Vec3.AxisY;
                 n.Normalize();
 
-                var d = new CPlane(n, 0.0);
+                var plane = new CPlane(n, 0.0);
                 var zAxis = Vec3.AxisZ;
                 // v1 is world Z projected into the plane perpendicular to the front direction.
                 // With n = +Y, v1 = +Z and v2 = n × v1 = +X.
-                var v = d.projectVector(zAxis);
+                var v = plane.projectVector(zAxis);
                 var v1 = v.GetNormalized();
                 var v2 = n.Cross(v1);
                 switch (viewDirection)
@@ -1144,12 +1144,12 @@ namespace DentalScanner
         /// <summary>
         /// Raises the event synchronously on the calling thread, with no marshalling.
         /// </summary>
-        protected void raise_DentalScannerButtonEvent(DentalScannerBase value0, ScannerKey value1, bool? value2)
+        protected void raise_DentalScannerButtonEvent(DentalScannerBase scanner, ScannerKey key, bool? downEvent_false_upEvent_true)
         {
             DentalScannerButtonEventHandler h = DentalScannerButtonEvent;
 
             if (h != null)
-                h(value0, value1, value2);
+                h(scanner, key, downEvent_false_upEvent_true);
         }
 
         /// <summary>
@@ -1166,12 +1166,12 @@ namespace DentalScanner
 
         // trigger notifyEventListenersWithDentalScannerStateChanged
         public event DentalScannerStateChangedEventHandler DentalScannerStateChanged;
-        protected void raise_DentalScannerStateChanged(DentalScannerBase value0)
+        protected void raise_DentalScannerStateChanged(DentalScannerBase scanner)
         {
             DentalScannerStateChangedEventHandler h = DentalScannerStateChanged;
 
             if (h != null)
-                h(value0);
+                h(scanner);
         }
 
         /// <summary>
@@ -1196,12 +1196,12 @@ namespace DentalScanner
 
         // trigger notifyEventListenersWithDentalScannerError
         public event DentalScannerErrorEventHandler DentalScannerError;
-        protected void raise_DentalScannerError(DentalScannerBase value0, Exception value1, object value2)
+        protected void raise_DentalScannerError(DentalScannerBase scanner, Exception exception, object possibleAdditionalInformation)
         {
             DentalScannerErrorEventHandler h = DentalScannerError;
 
             if (h != null)
-                h(value0, value1, value2);
+                h(scanner, exception, possibleAdditionalInformation);
         }
 
         /// <summary>
@@ -1220,8 +1220,8 @@ namespace DentalScanner
         {
             if (m_Viewer != null && m_Viewer.InvokeRequired)
             {
-                object[] doubleNetParams = { this, exception, possibleAdditionalInformation };
-                m_Viewer.BeginInvoke(new DentalScannerErrorEventHandler(_InvokeDentalScannerError), doubleNetParams);
+                object[] invokeArgs = { this, exception, possibleAdditionalInformation };
+                m_Viewer.BeginInvoke(new DentalScannerErrorEventHandler(_InvokeDentalScannerError), invokeArgs);
                 GC.KeepAlive(this); // OK
             }
             else
@@ -1234,12 +1234,12 @@ namespace DentalScanner
         }
 
         public event DentalScannerScanProgressChangedHandler DentalScannerScanProgressChanged;
-        protected void raise_DentalScannerScanProgressChanged(DentalScannerBase value0, double value1)
+        protected void raise_DentalScannerScanProgressChanged(DentalScannerBase scanner, double scanProgress)
         {
             DentalScannerScanProgressChangedHandler h = DentalScannerScanProgressChanged;
 
             if (h != null)
-                h(value0, value1);
+                h(scanner, scanProgress);
         }
         public static void _InvokeDentalScannerScanProgressChanged(DentalScannerBase scanner, double scanProgress)
         {
@@ -1255,11 +1255,11 @@ namespace DentalScanner
             if ((m_DispatcherToTriggerGUIEventsOn != null && !m_DispatcherToTriggerGUIEventsOn.CheckAccess())
                 || (m_Viewer != null && m_Viewer.InvokeRequired))
             {
-                object[] doubleNetParams = { this, scanProgress };
+                object[] invokeArgs = { this, scanProgress };
                 if (m_DispatcherToTriggerGUIEventsOn != null)
-                    m_DispatcherToTriggerGUIEventsOn.BeginInvoke(new DentalScannerScanProgressChangedHandler(_InvokeDentalScannerScanProgressChanged), DispatcherPriority.Render, doubleNetParams);
+                    m_DispatcherToTriggerGUIEventsOn.BeginInvoke(new DentalScannerScanProgressChangedHandler(_InvokeDentalScannerScanProgressChanged), DispatcherPriority.Render, invokeArgs);
                 else
-                    m_Viewer.BeginInvoke(new DentalScannerScanProgressChangedHandler(_InvokeDentalScannerScanProgressChanged), doubleNetParams);
+                    m_Viewer.BeginInvoke(new DentalScannerScanProgressChangedHandler(_InvokeDentalScannerScanProgressChanged), invokeArgs);
                 GC.KeepAlive(this); // OK
             }
             else
@@ -1272,12 +1272,12 @@ namespace DentalScanner
         }
 
         public event DentalScannerScanFinishedHandler DentalScannerScanFinished;
-        protected void raise_DentalScannerScanFinished(DentalScannerBase value0, DentalScanDescription value1)
+        protected void raise_DentalScannerScanFinished(DentalScannerBase scanner, DentalScanDescription dentalScanDescription)
         {
             DentalScannerScanFinishedHandler h = DentalScannerScanFinished;
 
             if (h != null)
-                h(value0, value1);
+                h(scanner, dentalScanDescription);
         }
         public static void _InvokeDentalScannerScanFinished(DentalScannerBase scanner, DentalScanDescription dentalScanDescription)
         {
@@ -1288,8 +1288,8 @@ namespace DentalScanner
         {
             if (m_Viewer != null && m_Viewer.InvokeRequired)
             {
-                object[] doubleNetParams = { this, dentalScanDescription };
-                m_Viewer.BeginInvoke(new DentalScannerScanFinishedHandler(_InvokeDentalScannerScanFinished), doubleNetParams);
+                object[] invokeArgs = { this, dentalScanDescription };
+                m_Viewer.BeginInvoke(new DentalScannerScanFinishedHandler(_InvokeDentalScannerScanFinished), invokeArgs);
                 GC.KeepAlive(this); // OK
             }
             else
@@ -1302,12 +1302,12 @@ namespace DentalScanner
         }
 
         public event DentalScannerScanFailedHandler DentalScannerScanFailed;
-        protected void raise_DentalScannerScanFailed(DentalScannerBase value0, DentalScanDescription value1, Exception value2, object value3)
+        protected void raise_DentalScannerScanFailed(DentalScannerBase scanner, DentalScanDescription dentalScanDescription, Exception exception, object possibleAdditionalInformation)
         {
             DentalScannerScanFailedHandler h = DentalScannerScanFailed;
 
             if (h != null)
-                h(value0, value1, value2, value3);
+                h(scanner, dentalScanDescription, exception, possibleAdditionalInformation);
         }
         public static void _InvokeDentalScannerScanFailed(DentalScannerBase scanner, DentalScanDescription dentalScanDescription, Exception exception, object possibleAdditionalInformation)
         {
@@ -1318,8 +1318,8 @@ namespace DentalScanner
         {
             if (m_Viewer != null && m_Viewer.InvokeRequired)
             {
-                object[] doubleNetParams = { this, dentalScanDescription, exception, possibleAdditionalInformation };
-                m_Viewer.BeginInvoke(new DentalScannerScanFailedHandler(_InvokeDentalScannerScanFailed), doubleNetParams);
+                object[] invokeArgs = { this, dentalScanDescription, exception, possibleAdditionalInformation };
+                m_Viewer.BeginInvoke(new DentalScannerScanFailedHandler(_InvokeDentalScannerScanFailed), invokeArgs);
                 GC.KeepAlive(this); // OK
             }
             else
@@ -1486,13 +1486,13 @@ namespace DentalScanner
             // predicate must be cheap. This base class returns null from it, so the base search
             // never accepts a candidate and returns mat unchanged.
             Vec3 inv_vz_row = mat.Transposed.MultDirMatrix(vz);
-            Vec3 minus_inv_vz_row_normed = inv_vz_row.GetNormalized();
+            Vec3 inv_vz_row_normed = inv_vz_row.GetNormalized();
 
             // The normalized direction is cut down to float precision before it is used as the
             // plane normal and as the reference axis in the angle comparison.
-            double sz = (float)minus_inv_vz_row_normed.z;
-            double sy = (float)minus_inv_vz_row_normed.y;
-            double sx = (float)minus_inv_vz_row_normed.x;
+            double sz = (float)inv_vz_row_normed.z;
+            double sy = (float)inv_vz_row_normed.y;
+            double sx = (float)inv_vz_row_normed.x;
 
             // plane1 and plane2 are built from the same normal. u and s are therefore two basis
             // vectors of one plane, and the two loops rotate about them.
@@ -1510,11 +1510,11 @@ namespace DentalScanner
                 {
                     // b is whole degrees converted to radians in float precision, e.g. b = 90
                     // gives about 1.5708.
-                    double degree_x = (float)((float)b / 180.0 * (float)Math.PI);
-                    Matrix4 m = Matrix4.Rotation(u, degree_x);
+                    double ang_b = (float)((float)b / 180.0 * (float)Math.PI);
+                    Matrix4 m = Matrix4.Rotation(u, ang_b);
 
-                    double ang_x = (float)((float)a / 180.0 * (float)Math.PI);
-                    Matrix4 m1 = Matrix4.Rotation(s, ang_x);
+                    double ang_a = (float)((float)a / 180.0 * (float)Math.PI);
+                    Matrix4 m1 = Matrix4.Rotation(s, ang_a);
 
                     // Composition order matters: m (about u) and m1 (about s) are applied on top
                     // of the original view mat.
@@ -1918,7 +1918,7 @@ namespace DentalScanner
 
             if (args != null && !String.IsNullOrEmpty(args.Name))
             {
-                var p = args.Name.Split(new[] { "," }, StringSplitOptions.None)[0];
+                var fileBaseName = args.Name.Split(new[] { "," }, StringSplitOptions.None)[0];
                 var name = new AssemblyName(args.Name).Name;
                 if (name.EndsWith(".resources"))
                 {
@@ -1927,7 +1927,7 @@ namespace DentalScanner
                 string file = null;
                 var checkPath = m_scannerBaseResolveDir;
                 {
-                    file = System.IO.Path.Combine(checkPath, string.Format("{0}.{1}", p, "dll"));
+                    file = System.IO.Path.Combine(checkPath, string.Format("{0}.{1}", fileBaseName, "dll"));
                     if (!System.IO.File.Exists(file))
                     {
                         var checkForExe = System.IO.Path.ChangeExtension(file, ".exe");
@@ -1940,7 +1940,7 @@ namespace DentalScanner
                 if (file == null)
                 {
                     checkPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                    file = System.IO.Path.Combine(checkPath, string.Format("{0}.{1}", p, "dll"));
+                    file = System.IO.Path.Combine(checkPath, string.Format("{0}.{1}", fileBaseName, "dll"));
                     if (!System.IO.File.Exists(file))
                     {
                         var checkForExe = System.IO.Path.ChangeExtension(file, ".exe");
