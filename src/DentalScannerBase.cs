@@ -174,7 +174,7 @@ namespace DentalScanner
             String name = this.DisplayName;
             String result = "DentalScanner[" + name + "]";
 
-            GC.KeepAlive(this); // OK
+            GC.KeepAlive(this);
 
             return result;
         }
@@ -220,7 +220,7 @@ namespace DentalScanner
             get
             {
                 bool returnValue = ConfigBase.ApplicationSettings.DentalScanner_DisableContextMenusWhenScanning;
-                GC.KeepAlive(this); // OK
+                GC.KeepAlive(this);
                 return returnValue;
             }
         }
@@ -306,7 +306,7 @@ namespace DentalScanner
                 }
                 m_Viewer.EnforceDrawNow();
             }
-            GC.KeepAlive(this); // OK 
+            GC.KeepAlive(this);
         }
 
         private bool m_useRawModelColoring;
@@ -435,7 +435,7 @@ namespace DentalScanner
                 // this base assembly.
                 string dir = Assembly.GetAssembly(GetType()).Location;
                 dir = Path.GetDirectoryName(dir);
-                GC.KeepAlive(this); // OK
+                GC.KeepAlive(this);
                 return dir;
             }
         }
@@ -769,7 +769,7 @@ namespace DentalScanner
                         options.Add(solverenScanManager.Model.ArticulationOption.ArticulatorScan);
                         break;
                 }
-                GC.KeepAlive(this); // OK
+                GC.KeepAlive(this);
                 return options;
             }
         }
@@ -1108,7 +1108,7 @@ namespace DentalScanner
                 }
 
                 m_Viewer.EnforceDrawNow();
-                GC.KeepAlive(this); // OK
+                GC.KeepAlive(this);
             }
         }
 
@@ -1183,7 +1183,7 @@ namespace DentalScanner
             if (m_Viewer != null && m_Viewer.InvokeRequired)
             {
                 m_Viewer.BeginInvoke(new MethodInvoker(InvokeDentalScannerStateChanged));
-                GC.KeepAlive(this); // OK
+                GC.KeepAlive(this);
             }
             else
             {
@@ -1222,7 +1222,7 @@ namespace DentalScanner
             {
                 object[] invokeArgs = { this, exception, possibleAdditionalInformation };
                 m_Viewer.BeginInvoke(new DentalScannerErrorEventHandler(_InvokeDentalScannerError), invokeArgs);
-                GC.KeepAlive(this); // OK
+                GC.KeepAlive(this);
             }
             else
             {
@@ -1260,7 +1260,7 @@ namespace DentalScanner
                     m_DispatcherToTriggerGUIEventsOn.BeginInvoke(new DentalScannerScanProgressChangedHandler(_InvokeDentalScannerScanProgressChanged), DispatcherPriority.Render, invokeArgs);
                 else
                     m_Viewer.BeginInvoke(new DentalScannerScanProgressChangedHandler(_InvokeDentalScannerScanProgressChanged), invokeArgs);
-                GC.KeepAlive(this); // OK
+                GC.KeepAlive(this);
             }
             else
             {
@@ -1290,7 +1290,7 @@ namespace DentalScanner
             {
                 object[] invokeArgs = { this, dentalScanDescription };
                 m_Viewer.BeginInvoke(new DentalScannerScanFinishedHandler(_InvokeDentalScannerScanFinished), invokeArgs);
-                GC.KeepAlive(this); // OK
+                GC.KeepAlive(this);
             }
             else
             {
@@ -1320,7 +1320,7 @@ namespace DentalScanner
             {
                 object[] invokeArgs = { this, dentalScanDescription, exception, possibleAdditionalInformation };
                 m_Viewer.BeginInvoke(new DentalScannerScanFailedHandler(_InvokeDentalScannerScanFailed), invokeArgs);
-                GC.KeepAlive(this); // OK
+                GC.KeepAlive(this);
             }
             else
             {
@@ -1364,7 +1364,7 @@ namespace DentalScanner
                 // trailing backslash.
                 string userPath = "\\plugins\\DentalScanners\\";
                 string path = ConfigBase.ApplicationSettings.AppDir + userPath;
-                GC.KeepAlive(this); // OK
+                GC.KeepAlive(this);
 
                 return path;
             }
@@ -1383,7 +1383,7 @@ namespace DentalScanner
             {
                 if (!String.IsNullOrEmpty(_ScannerName))
                 {
-                    GC.KeepAlive(this); // OK
+                    GC.KeepAlive(this);
 
                     return _ScannerName;
                 }
@@ -1392,7 +1392,7 @@ namespace DentalScanner
                 if (name.ToLowerInvariant().StartsWith("dentalscanner"))
                     name = name.Substring("DentalScanner".Length);
 
-                GC.KeepAlive(this); // OK
+                GC.KeepAlive(this);
 
                 return name;
             }
@@ -1539,7 +1539,7 @@ namespace DentalScanner
                 }
             }
 
-            GC.KeepAlive(this); // OK
+            GC.KeepAlive(this);
 
             return ret;
         }
@@ -1690,7 +1690,7 @@ namespace DentalScanner
                 {
                     if (m_Viewer.IsMouseViewIsActivated)
                     {
-                        GC.KeepAlive(this); // OK
+                        GC.KeepAlive(this);
 
                         return false;
                     }
@@ -1705,7 +1705,7 @@ namespace DentalScanner
                             var coord = v.PolygonSelectionClicks;
                             if (coord != null && coord.Count > 0)
                             {
-                                GC.KeepAlive(this); // OK
+                                GC.KeepAlive(this);
 
                                 return false;
                             }
@@ -1718,7 +1718,7 @@ namespace DentalScanner
                     return false;
                 }
 
-                GC.KeepAlive(this); // OK
+                GC.KeepAlive(this);
                 
                 return false;
             }
@@ -1743,7 +1743,7 @@ namespace DentalScanner
                     Viewer.LogPrintf("DentalScannerBase: CurrentArticulationOption = " + option);
                 }
 
-                GC.KeepAlive(this); // OK
+                GC.KeepAlive(this);
 
                 return m_CurrentArticulationOption;
             }
@@ -1854,7 +1854,7 @@ namespace DentalScanner
                 }
             }
 
-            GC.KeepAlive(this); // OK
+            GC.KeepAlive(this);
             return rotation;
         }
 
