@@ -13,7 +13,7 @@ namespace DentalScanner.Tests
         [Fact]
         public void CreatingAScannerIsRefusedByTheHostCheck()
         {
-            Type scannerType = typeof(DentalScannerStandIn.DentalScannerStandIn).Assembly.GetType("DentalScannerStandIn.DentalScannerStandIn");
+            Type scannerType = typeof(DentalScannerStandIn.DentalScannerStandIn);
 
             Exception e = Record.Exception(() => Activator.CreateInstance(scannerType));
             if (e is TargetInvocationException)
